@@ -29,6 +29,12 @@ namespace ADODB {
         adModeRecursive = 4194304,
     }
 
+    [ComImport()]
+    [Guid("00000534-0000-0010-8000-00AA006D2EA4")]
+    [TypeIdentifier()]
+    public interface _ADO {
+    }
+
     /// <summary>
     /// Represents a single field of a Fields collection.
     /// </summary>
@@ -102,6 +108,12 @@ namespace ADODB {
             [MethodImpl(MethodImplOptions.InternalCall)]
             get;
         }
+    }
+
+    [ComImport()]
+    [Guid("0000054D-0000-0010-8000-00AA006D2EA4")]
+    [TypeIdentifier()]
+    public interface Fields20 {
     }
 
     /// <summary>

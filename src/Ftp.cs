@@ -398,7 +398,7 @@ namespace Dorranor.Net
             foreach (string filename in downloadFilenames)
             {
                 string ftpFullFilename = ftpDirectory + "/" + filename;
-                string localFullFilename = localDirectory + "\\" + filename;
+                string localFullFilename = Path.Combine(localDirectory, filename);
 
                 DownloadFile(ftpFullFilename, localFullFilename);
             }
@@ -435,7 +435,7 @@ namespace Dorranor.Net
 
             foreach (string filename in uploadFilenames)
             {
-                string localFullFilename = localDirectory + "\\" + filename;
+                string localFullFilename = Path.Combine(localDirectory, filename);
                 string ftpFullFilename = ftpDirectory + "/" + filename;
 
                 UploadFile(localFullFilename, ftpFullFilename);

@@ -420,7 +420,7 @@ namespace Dorranor.Net
         }
         public static string StatusCode(int statusCode)
         {
-            string filePath = Config.ProgramData + @"\Data\HttpStatusCodes.txt";
+            string filePath = Path.Combine(Config.ProgramData, "Data", "HttpStatusCodes.txt");
             string cacheKey = "Dorranor.Http.StatusCode";
 
             DataTable table = (DataTable)Caching.Get(cacheKey);
@@ -443,8 +443,8 @@ namespace Dorranor.Net
         }
         public static DataTable StatusCodes()
         {
-            string tableUrl = "http://www.iana.org/assignments/http-status-codes/http-status-codes.txt";
-            string tableFilePath = Config.ProgramData + @"\Data\HttpStatusCodes.txt";
+            string tableUrl = Config.Get("Dorranor.HttpStatusCodesUrl") ?? "http://www.iana.org/assignments/http-status-codes/http-status-codes.txt";
+            string tableFilePath = Path.Combine(Config.ProgramData, "Data", "HttpStatusCodes.txt");
 
             if (File.Exists(tableFilePath))
             {
@@ -502,6 +502,7 @@ namespace Dorranor.Net
                     }
                 }
 
+                Directory.CreateDirectory(Path.GetDirectoryName(tableFilePath));
                 Dorranor.Data.TextTable.Write(tableFilePath, table, Encoding.UTF8);
 
                 return table;

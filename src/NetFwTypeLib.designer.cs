@@ -51,6 +51,12 @@ namespace NetFwTypeLib {
         }
     }
     
+    [ComImport()]
+    [Guid("AF230D27-BABA-4E42-ACED-F524F22CFCE2")]
+    [TypeIdentifier()]
+    public interface INetFwRule {
+    }
+    
     /// <summary>
     /// Represents a single firewall rule.
     /// </summary>

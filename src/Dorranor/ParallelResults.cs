@@ -9,6 +9,7 @@ using System.ServiceModel.Channels;
 
 namespace Dorranor
 {
+	[ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]
 	public class ParallelResults : IParallelResults
 	{
 		private Dictionary<string, CallSet> ResultCalls;
@@ -27,6 +28,14 @@ namespace Dorranor
 			DataSet = ADO.WireDataSet(dataTable);
 
 			Log.Info("ParallelResults; Created");
+		}
+
+		public static ServiceHost Host()
+		{
+			ServiceHost host = new ServiceHost(new ParallelResults());
+			host.AddServiceEndpoint(typeof(IParallelResults), new NetTcpBinding(SecurityMode.None), Config.RemotingAddress("ParallelResults"));
+			host.Open();
+			return host;
 		}
 
 		public static IParallelResults MakeClient()

@@ -190,7 +190,7 @@ namespace Dorranor
 
 					if (!File.Exists(expectedFile))
 					{
-						Archive.Extract(paramaterPath, Config.ProgramData + @"\Temp");
+						Archive.Extract(paramaterPath, Path.Combine(Config.ProgramData, "Temp"));
 
 						if (!File.Exists(expectedFile))
 						{

@@ -68,25 +68,25 @@ namespace Dorranor.Email
                     {
                         // x-sender fails if sender has comment field '(Recipient List)'
                         case "urn:schemas:mailheader:x-sender":
-                            simpleMessage.XSender = field.Value;
+                            simpleMessage.XSender = (string)field.Value;
                             if (simpleMessage.From == "")
                             {
-                                simpleMessage.From = field.Value;
+                                simpleMessage.From = (string)field.Value;
                             }
                             break;
 
                         // x-receiver fails when blank to field. Value comes out as blank string
                         case "urn:schemas:mailheader:x-receiver":
-                            simpleMessage.XReceiver = field.Value;
+                            simpleMessage.XReceiver = (string)field.Value;
                             if (simpleMessage.To == "")
                             {
-                                simpleMessage.To = field.Value;
+                                simpleMessage.To = (string)field.Value;
                             }
                             break;
                         case "urn:schemas:mailheader:return-path":
                             if (simpleMessage.ReturnPath == "")
                             {
-                                simpleMessage.ReturnPath = field.Value;
+                                simpleMessage.ReturnPath = (string)field.Value;
                             }
                             break;
                     }
@@ -218,7 +218,7 @@ namespace Dorranor.Email
                     {
                         extension = ".applefile";
                     }
-                    targetFilename = Dorranor.Io.Files.UniqueExistingName(targetDirectory + @"\" + name + extension);
+                    targetFilename = Dorranor.Io.Files.UniqueExistingName(Path.Combine(targetDirectory, name + extension));
                     bodyPart.SaveToFile(targetFilename);
                 }
 
@@ -260,7 +260,7 @@ namespace Dorranor.Email
         private static string ContentId(IBodyPart bodyPart)
         {
             string name = "urn:schemas:mailheader:content-id";
-            string cid = bodyPart.Fields[name].Value;
+            string cid = (string)bodyPart.Fields[name].Value;
             if (cid == null)
             {
                 return null;
@@ -302,14 +302,14 @@ namespace Dorranor.Email
                 throw new ApplicationException("No filename found in appledouble data.");
             }
             appleFileName = Dorranor.Io.Paths.LegalFileName(prefix + appleFileName);
-            appleFileName = Dorranor.Io.Files.UniqueExistingName(targetDirectory + @"\" + appleFileName + ".bin");
+            appleFileName = Dorranor.Io.Files.UniqueExistingName(Path.Combine(targetDirectory, appleFileName + ".bin"));
 
             using (TempDirectory temp = new TempDirectory())
             {
-                string tempAppleFileName = temp.Path + @"\" + "applefile";
+                string tempAppleFileName = Path.Combine(temp.Path, "applefile");
                 appleFile.SaveToFile(tempAppleFileName);
 
-                string tempDataFileName = temp.Path + @"\" + "data";
+                string tempDataFileName = Path.Combine(temp.Path, "data");
                 dataFile.SaveToFile(tempDataFileName);
 
                 CDOSYS.MakeMacBinary(tempAppleFileName, tempDataFileName, appleFileName);

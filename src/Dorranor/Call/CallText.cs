@@ -187,7 +187,7 @@ namespace Dorranor
                     }
                     if (line.Length == 0) break;
 
-                    words = Text.Split(line, '\t', true);
+                    words = Text.Split(line, '\t', false);
 
                     string mode = words[0].ToLower();
                     switch (mode)

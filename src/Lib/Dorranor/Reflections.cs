@@ -169,7 +169,7 @@ namespace Dorranor
 
                 if (directory != null)
                 {
-                    string file = directory + "\\" + assemblyName + ".dll";
+                    string file = Path.Combine(directory, assemblyName + ".dll");
 
                     if (File.Exists(file))
                     {
@@ -187,11 +187,11 @@ namespace Dorranor
                 if (startup != null)
                 {
                     string startupParent = Path.GetDirectoryName(startup);
-                    string programDirectory = startupParent + "\\" + assemblyName;
+                    string programDirectory = Path.Combine(startupParent, assemblyName);
 
                     if (Directory.Exists(programDirectory))
                     {
-                        string path = programDirectory + "\\" + assemblyName + ".dll";
+                        string path = Path.Combine(programDirectory, assemblyName + ".dll");
 
                         if (File.Exists(path))
                             assembly = Assembly.LoadFrom(path);
@@ -278,7 +278,7 @@ namespace Dorranor
 
         private static Assembly LocateAssembly(string assemblyName, Assembly adjacentAssembly)
         {
-            string path = Path.GetDirectoryName(adjacentAssembly.Location) + "\\" + assemblyName + ".dll";
+            string path = Path.Combine(Path.GetDirectoryName(adjacentAssembly.Location), assemblyName + ".dll");
             if (File.Exists(path))
                 return Assembly.LoadFrom(path);
 
@@ -656,7 +656,7 @@ namespace Dorranor
 
             foreach (string assemblyName in interested)
             {
-                string path = Config.ApplicationDirectory(assemblyName) + "\\" + assemblyName + ".dll";
+                string path = Path.Combine(Config.ApplicationDirectory(assemblyName), assemblyName + ".dll");
                 if (!File.Exists(path))
                 {
                     Log.Warning("Reflections InterestedAssemblies; Assembly not found: " + assemblyName + ", " + path);

@@ -1,0 +1,15 @@
+#!/usr/bin/env bash
+# Starts vsftpd on localhost:2121 for the Ftp tests (user dorranor, password dorranor-ftp). Needs root and vsftpd.
+set -e
+cd "$(dirname "$0")"
+(exec 3<>/dev/tcp/127.0.0.1/2121) 2>/dev/null && exit 0
+id dorranor >/dev/null 2>&1 || useradd -m -s /bin/bash dorranor
+echo dorranor:dorranor-ftp | chpasswd
+mkdir -p /var/run/vsftpd/empty
+/usr/sbin/vsftpd "$PWD/vsftpd.conf"
+for i in 1 2 3 4 5 6 7 8 9 10; do
+    (exec 3<>/dev/tcp/127.0.0.1/2121) 2>/dev/null && exit 0
+    sleep 0.2
+done
+echo "vsftpd did not start" >&2
+exit 1
