@@ -15,10 +15,10 @@ namespace Dorranor.Tests
         readonly string local = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "dorranor-ftp", Guid.NewGuid().ToString("N"))).FullName;
 
         [Fact]
-        public void ByKeyReadsCredentialsWithActiveMode()
+        public void ByKeyReadsCredentialsWithActiveModeAndSsl()
         {
             Directory.CreateDirectory(Config.ProgramData);
-            File.WriteAllLines(Path.Combine(Config.ProgramData, "Credentials.txt"), new[] { "Key\tDomain\tUserName\tPassword", "String*\tString\tString\tString", "ftp\tlocalhost:2121*\tdorranor\tdorranor-ftp" });
+            File.WriteAllLines(Path.Combine(Config.ProgramData, "Credentials.txt"), new[] { "Key\tDomain\tUserName\tPassword", "String*\tString\tString\tString", "ftp\tlocalhost:2121*$\tdorranor\tdorranor-ftp" });
             Ftp byKey = new Ftp("ftp");
             byKey.MakeDirectory(dir);
             byKey.UploadText("key", dir + "/k.txt");

@@ -59,11 +59,10 @@ namespace Dorranor.Tests
                 body = ms.ToArray();
                 response.AddHeader("X-Transfer-Encoding", c.Request.Headers["Transfer-Encoding"]);
             }
-            else if (path == "/busy" && hits == 1 || path == "/down") response.StatusCode = 503;
-            else if (path == "/busy") { }
+            else if (path == "/down" || path == "/busy" && hits == 1) response.StatusCode = 503; // /busy: only the first time
             else if (path == "/http-status-codes.txt")
                 body = Encoding.UTF8.GetBytes("HTTP Status Codes\n\n   Value    Description   Reference\n   1xx: Informational - Request received, continuing process\n   101   Switching Protocols [RFC9110, Section 15.2.2]\n   102-199 Unassigned\n   4xx: Client Error - The request contains bad syntax\n   404   Not Found  [RFC9110, Section 15.5.5]\n");
-            else if (path != "/text") response.StatusCode = 404;
+            else if (path != "/text" && path != "/busy") response.StatusCode = 404;
             response.ContentType = type;
             response.OutputStream.Write(body, 0, body.Length);
             response.Close();
@@ -128,7 +127,7 @@ namespace Dorranor.Tests
             Assert.Equal(new byte[] { 0, 1, 2, 255 }, bin.Data);
             Assert.Equal("application/octet-stream", bin.ContentType);
             Assert.Equal("hello", Http.GetText(Url + "text"));
-            Assert.Equal("\0\u0001\u0002", Http.GetText(Url + "bin", Encoding.ASCII).Substring(0, 3));
+            Assert.Equal("\0\u0001\u0002?", Http.GetText(Url + "bin", Encoding.ASCII));
 
             MemoryStream ms = new MemoryStream();
             Http.GetStream(Url + "bin", ms);
@@ -189,7 +188,7 @@ namespace Dorranor.Tests
             web.SetData("file", Path.Combine(dir, "posted.bin"));
             web.DoCallBack(Posted);
             Assert.Equal("body ü", web.GetData("text"));
-            Assert.Equal(Encoding.UTF8.GetBytes("body ü"), web.GetData("data"));
+            Assert.Equal(Encoding.UTF8.GetBytes("body ü"), (byte[])web.GetData("data"));
             Assert.Equal("body ü", File.ReadAllText(Path.Combine(dir, "posted.bin")));
             AppDomain.Unload(web);
         }

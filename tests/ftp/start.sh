@@ -1,12 +1,14 @@
 #!/usr/bin/env bash
-# Starts vsftpd on localhost:2121 for the Ftp tests (user dorranor, password dorranor-ftp). Needs root and vsftpd.
+# Starts vsftpd on localhost:2121 for the Ftp tests (user dorranor, password dorranor-ftp). Needs root, vsftpd, openssl.
 set -e
 cd "$(dirname "$0")"
 (exec 3<>/dev/tcp/127.0.0.1/2121) 2>/dev/null && exit 0
 id dorranor >/dev/null 2>&1 || useradd -m -s /bin/bash dorranor
 echo dorranor:dorranor-ftp | chpasswd
 mkdir -p /var/run/vsftpd/empty
-/usr/sbin/vsftpd "$PWD/vsftpd.conf"
+pem=/etc/vsftpd-dorranor.pem
+[ -f $pem ] || openssl req -x509 -newkey rsa:2048 -nodes -subj /CN=localhost -days 3650 -keyout $pem -out $pem 2>/dev/null
+/usr/sbin/vsftpd "$PWD/vsftpd.conf" -orsa_cert_file=$pem
 for i in 1 2 3 4 5 6 7 8 9 10; do
     (exec 3<>/dev/tcp/127.0.0.1/2121) 2>/dev/null && exit 0
     sleep 0.2
