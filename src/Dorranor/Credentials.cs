@@ -18,7 +18,7 @@ namespace Dorranor
 				throw new ApplicationException("Credentials; GetCredential, unknown key:\t" + key);
 			}
 
-			return new NetworkCredential((string)row["UserName"], (string)row["Password"], (string)row["Domain"]);
+			return new NetworkCredential(Convert.ToString(row["UserName"]), Convert.ToString(row["Password"]), Convert.ToString(row["Domain"]));
 		}
 	}
 }

@@ -17,7 +17,11 @@ namespace ADODB
 
         public void LoadFromFile(string FileName)
         {
-            Content = new MemoryStream(File.ReadAllBytes(FileName));
+            Content = new MemoryStream();
+            using (FileStream file = File.OpenRead(FileName))
+            {
+                file.CopyTo(Content);
+            }
         }
 
         public void Flush()

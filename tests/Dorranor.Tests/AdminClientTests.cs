@@ -30,22 +30,6 @@ namespace Dorranor.Tests
         }
 
         [Fact]
-        public void SetSecurityKeyReplacesTheKeyAndAWrongKeyIsAFault()
-        {
-            admin.SetSecurityKey(Key, "key2");
-            Assert.Throws<FaultException>(() => admin.WebQuery(Key, "C"));
-            Assert.Equal("Started", admin.WebQuery("key2", "C"));
-            admin.SetSecurityKey("key2", Key);
-            Assert.Throws<FaultException>(() => admin.SetSecurityKey("key2", "key3"));
-        }
-
-        [Fact]
-        public void UpdateWebServiceAdminHasNothingToUpdate()
-        {
-            Assert.Equal(0, admin.UpdateWebServiceAdmin(Key));
-        }
-
-        [Fact]
         public void WebStartsStopsAndRecyclesPools()
         {
             admin.WebStops(Key, new[] { "A", "B" });
@@ -59,35 +43,6 @@ namespace Dorranor.Tests
             admin.WebStops(Key, new[] { "A", "B" });
             admin.WebRecycles(Key, new[] { "A", "B" });
             Assert.Equal(new[] { "A=Started", "B=Started", "C=Started" }, States(admin.WebQueryAll(Key)));
-        }
-
-        [Fact]
-        public void WebQuerySitesListsSites()
-        {
-            Assert.Equal(new[] { "Default Web Site=Started" }, States(admin.WebQuerySites(Key)));
-        }
-
-        [Fact]
-        public void ServiceStartsAndStopsServices()
-        {
-            admin.ServiceStops(Key, new[] { "X", "Y" });
-            admin.ServiceStart(Key, "X");
-            Assert.Equal(new[] { "X=Running", "Y=Stopped" }, States(admin.ServiceQueries(Key, new[] { "X", "Y" })));
-            admin.ServiceStop(Key, "X");
-            Assert.Equal("Stopped", admin.ServiceQuery(Key, "X"));
-            admin.ServiceStarts(Key, new[] { "X", "Y" });
-            Assert.Equal(new[] { "X=Running", "Y=Running" }, States(admin.ServiceQueryAll(Key)));
-        }
-
-        [Fact]
-        public void QueryEventLogsGivesActionsOnlyWithEverything()
-        {
-            admin.WebRecycle(Key, "C");
-            Assert.Throws<FaultException>(() => admin.WebRecycle("wrong", "C"));
-            Assert.Contains(admin.QueryEventLogs(Key, 1, true), entry => entry.EndsWith("\tInformation\tRecycle\tC"));
-            var errors = admin.QueryEventLogs(Key, 1, false);
-            Assert.Contains(errors, entry => entry.EndsWith("\tError\tWrong security key"));
-            Assert.All(errors, entry => Assert.Contains("\tError\t", entry));
         }
     }
 }

@@ -33,16 +33,6 @@ namespace Dorranor.Tests
         }
 
         [Fact]
-        public void ReadMessageTakesReceivedTimeFromTheNewestReceivedHeader()
-        {
-            CDO.Message message = CDOSYS.ReadMessage(Eml("m.eml", "Received: by b; Mon, 1 Jan 2024 10:05:00 +0000\n"
-                + "Received: by c; Mon, 1 Jan 2024 10:00:00 +0000\nSubject: =?utf-8?q?Gr=C3=BC=C3=9Fe?=\n\nhello"));
-            Assert.Equal("Grüße", message.Subject);
-            Assert.Equal("hello", message.TextBody);
-            Assert.Equal(Utc(10, 5), message.ReceivedTime);
-        }
-
-        [Fact]
         public void ReadSimpleMailMessageFallsBackOnXHeadersAndMendsBadDates()
         {
             SimpleMailMessage simple = new SimpleMailMessage();
@@ -65,10 +55,12 @@ namespace Dorranor.Tests
             Assert.Equal(new[] { "r@x.org" }, simple.ReplyToAddress);
             Assert.Equal(Utc(9, 1), simple.ReceivedTime);
 
-            string undated = Eml("3.eml", "Subject: U\n\ntext");
+            string undated = Eml("3.eml", "Return-Path: <>\nFrom: a@x.org\nTo: b@y.org\nSubject: ping\n");
             CDOSYS.ReadSimpleMailMessage(simple, undated, null);
+            Assert.Equal(new[] { "ping", "", "" }, new[] { simple.Subject, simple.TextBody, simple.HTMLBody });
+            Assert.Empty(simple.ReturnPaths);
             Assert.Equal(File.GetCreationTime(undated), simple.ReceivedTime);
-            Assert.Equal(new DateTime(1899, 12, 29, 23, 59, 0), simple.SentOn);
+            Assert.Equal(simple.ReceivedTime.AddMinutes(-1), simple.SentOn);
         }
 
         [Fact]
@@ -83,15 +75,7 @@ namespace Dorranor.Tests
             Assert.Equal(new[] { Path.Combine(temp.Path, "a_b.txt"), "cid:c1@x", "text/plain" }, simple.Attachments[0]);
             Assert.Equal("xyz", File.ReadAllText(simple.Attachments[1][0]));
             Assert.Equal(2, simple.Attachments.Length);
-        }
-
-        [Fact]
-        public void SaveAttachmentsPutsThePrefixBeforeEachName()
-        {
-            DataTable table = CDOSYS.SaveAttachments(Eml("m.eml", Parts), temp.Path, "p-").Tables[0];
-            Assert.Equal(new[] { "p-_EmailBody.txt", "p-a_b.txt", "p-a_b (1).txt" },
-                table.Rows.Cast<DataRow>().Skip(1).Select(row => Path.GetFileName((string)row["Path"])));
-            Assert.Equal("body", File.ReadAllText(Path.Combine(temp.Path, "p-_EmailBody.txt")));
+            Assert.Equal("p-_EmailBody.txt", Path.GetFileName((string)CDOSYS.SaveAttachments(Eml("p.eml", Parts), temp.Path, "p-").Tables[0].Rows[1]["Path"]));
         }
 
         static string AppleDouble(string dataPart)

@@ -18,12 +18,14 @@ namespace Dorranor.Tests
         public void ByKeyReadsCredentialsWithActiveModeAndSsl()
         {
             Directory.CreateDirectory(Config.ProgramData);
-            File.WriteAllLines(Path.Combine(Config.ProgramData, "Credentials.txt"), new[] { "Key\tDomain\tUserName\tPassword", "String*\tString\tString\tString", "ftp\tlocalhost:2121*$\tdorranor\tdorranor-ftp" });
+            File.WriteAllLines(Path.Combine(Config.ProgramData, "Credentials.txt"), new[] { "Key\tDomain\tUserName\tPassword", "String*\tString\tString\tString", "ftp\tlocalhost:2131*$\tdorranor\tdorranor-ftp", "empty\t\tu\t" });
             Ftp byKey = new Ftp("ftp");
             byKey.MakeDirectory(dir);
             byKey.UploadText("key", dir + "/k.txt");
             Assert.Equal(new[] { dir.Substring(1) + "/k.txt" }, byKey.ListDirectory(dir));
             Assert.Throws<ApplicationException>(() => new Ftp("nokey"));
+            System.Net.NetworkCredential empty = Credentials.GetCredential("empty");
+            Assert.Equal(new[] { "u", "", "" }, new[] { empty.UserName, empty.Password, empty.Domain });
         }
 
         [Fact]

@@ -115,7 +115,7 @@ namespace Dorranor.Email
 
             if (message.SentOn == CDOBadDate)
             {
-                simpleMessage.SentOn = message.ReceivedTime.AddMinutes(-1);
+                simpleMessage.SentOn = simpleMessage.ReceivedTime.AddMinutes(-1);
             }
 
             simpleMessage.BCCAddress = Dorranor.Net.Smtp.ParseMimeEmailAddresses(simpleMessage.BCC);

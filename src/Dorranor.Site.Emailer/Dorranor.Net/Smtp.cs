@@ -8,7 +8,7 @@ namespace Dorranor.Net
         public static string[] ParseMimeEmailAddresses(string text)
         {
             List<string> addresses = new List<string>();
-            if (text.Trim().Length > 0)
+            if (text.Trim().Length > 0 && text.Trim() != "<>")
             {
                 foreach (MailboxAddress mailbox in InternetAddressList.Parse(text).Mailboxes)
                 {
