@@ -226,6 +226,7 @@ namespace Dorranor.Net
                 FtpWebResponse response = ex.Response as FtpWebResponse;
                 if (response != null && response.StatusCode == FtpStatusCode.ActionNotTakenFileUnavailable)
                 {
+                    response.Dispose();
                     return 0;
                 }
                 else
@@ -251,6 +252,7 @@ namespace Dorranor.Net
                 FtpWebResponse response = ex.Response as FtpWebResponse;
                 if (response != null && response.StatusCode == FtpStatusCode.ActionNotTakenFileUnavailable)
                 {
+                    response.Dispose();
                     return false;
                 }
                 else
@@ -269,13 +271,21 @@ namespace Dorranor.Net
             {
                 using (Stream reader = response.GetResponseStream())
                 {
-                    using (FileStream writer = new FileStream(localFilename, FileMode.Create))
+                    try
                     {
-                        int readCount;
-                        while ((readCount = reader.Read(buffer, 0, buffer.Length)) > 0)
+                        using (FileStream writer = new FileStream(localFilename, FileMode.Create))
                         {
-                            writer.Write(buffer, 0, readCount);
+                            int readCount;
+                            while ((readCount = reader.Read(buffer, 0, buffer.Length)) > 0)
+                            {
+                                writer.Write(buffer, 0, readCount);
+                            }
                         }
+                    }
+                    catch
+                    {
+                        File.Delete(localFilename); // a part file would count as downloaded
+                        throw;
                     }
                 }
             }
@@ -300,7 +310,7 @@ namespace Dorranor.Net
 
             FtpWebRequest requestFile = MakeRequest(ftpFilename, WebRequestMethods.Ftp.UploadFile, true);
 
-            using (FileStream reader = new FileStream(localFilename, FileMode.Open))
+            using (FileStream reader = new FileStream(localFilename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 using (Stream writer = requestFile.GetRequestStream())
                 {
@@ -334,7 +344,7 @@ namespace Dorranor.Net
 
             FtpWebRequest requestFile = MakeRequest(ftpFilename, WebRequestMethods.Ftp.AppendFile, true);
 
-            using (FileStream reader = new FileStream(localFilename, FileMode.Open))
+            using (FileStream reader = new FileStream(localFilename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 reader.Seek(remoteSize, SeekOrigin.Begin); //Skip up to the append point
 

@@ -420,14 +420,13 @@ namespace Dorranor.Net
         }
         public static string StatusCode(int statusCode)
         {
-            string filePath = Path.Combine(Config.ProgramData, "Data", "HttpStatusCodes.txt");
             string cacheKey = "Dorranor.Http.StatusCode";
 
             DataTable table = (DataTable)Caching.Get(cacheKey);
 
             if (table == null)
             {
-                table = Dorranor.Data.TextTable.ReadFile(filePath);
+                table = StatusCodes();
 
                 Caching.Set(cacheKey, table);
             }

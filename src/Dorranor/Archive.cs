@@ -16,7 +16,7 @@ namespace Dorranor
 
 		public static void Extract(string archivePath, string directory)
 		{
-			SevenZip(Path.GetDirectoryName(Path.GetFullPath(archivePath)), "x -y \"-o" + directory + "\" \"" + Path.GetFullPath(archivePath) + "\"");
+			SevenZip(Path.GetDirectoryName(Path.GetFullPath(archivePath)), "x -y \"-o" + Path.GetFullPath(directory) + "\" \"" + Path.GetFullPath(archivePath) + "\"");
 		}
 
 		private static string SevenZip(string workingDirectory, string arguments)

@@ -41,7 +41,7 @@ namespace Dorranor
 			{
 				label = Hashing.MD5HexObject(info);
 				
-				if (LabelExists(queue, label))
+				if (LabelExists(host, queue, label))
 				{
 					Log.Warning("MessageQueues; DontDuplicate: " + queue + ", " + label);
 					return;
@@ -223,7 +223,12 @@ namespace Dorranor
 
 		public static bool LabelExists(string queueName, string label)
 		{
-			using (MessageQueue q = new MessageQueue(Path(".", queueName)))
+			return LabelExists(".", queueName, label);
+		}
+
+		public static bool LabelExists(string host, string queueName, string label)
+		{
+			using (MessageQueue q = new MessageQueue(Path(host, queueName)))
 			{
 				using (Cursor c = q.CreateCursor())
 				{

@@ -33,7 +33,7 @@ namespace Dorranor
 		public static ServiceHost Host()
 		{
 			ServiceHost host = new ServiceHost(new ParallelResults());
-			host.AddServiceEndpoint(typeof(IParallelResults), new NetTcpBinding(SecurityMode.None), Config.RemotingAddress("ParallelResults"));
+			host.AddServiceEndpoint(typeof(IParallelResults), new NetTcpBinding(SecurityMode.Transport), Config.RemotingAddress("ParallelResults"));
 			host.Open();
 			return host;
 		}
@@ -42,7 +42,7 @@ namespace Dorranor
 		{
 			string url = Config.RemotingAddress("ParallelResults");
 
-			NetTcpBinding bin = new NetTcpBinding(SecurityMode.None);
+			NetTcpBinding bin = new NetTcpBinding(SecurityMode.Transport);
 			EndpointAddress add = new EndpointAddress(url);
 			ChannelFactory<IParallelResults> chanFac = new ChannelFactory<IParallelResults>(bin, add);
 			return chanFac.CreateChannel();

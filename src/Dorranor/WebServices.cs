@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Net;
+using System.Net.Security;
 
 namespace Dorranor
 {
@@ -41,7 +42,7 @@ namespace Dorranor
 		{
 			if (!CertificateValidationSet)
 			{
-				ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => true;
+				ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => errors == SslPolicyErrors.None;
 				CertificateValidationSet = true;
 			}
 		}

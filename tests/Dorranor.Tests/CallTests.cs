@@ -106,7 +106,7 @@ namespace Dorranor.Tests
             string text = Reflections.WriteTextFields(method);
             Assert.Equal("Host:localhost, Queue:work, Assembly:Dorranor, Type:Dorranor.Periods, Method:PeriodName, PrevResultParamIndex:-1, ManagedResultsIndex:0", text);
             CallMethod read = new CallMethod();
-            Reflections.ReadTextFields(read, text);
+            Reflections.ReadTextFields(read, text + ", Removed:1"); // a field the type no longer has is skipped
             Assert.Equal(text, Reflections.WriteTextFields(read));
         }
 

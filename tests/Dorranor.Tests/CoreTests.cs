@@ -66,6 +66,10 @@ namespace Dorranor.Tests
             string[] packed = Parameters.EncodeParameter(huge, true, false);
             Assert.EndsWith(".txt.7z", packed[1]);
             Assert.Equal(huge, Parameters.DecodeParameter(packed));
+            string relative = Guid.NewGuid().ToString("N"); // a relative folder is the current folder's
+            Archive.Extract(WebServices.GetProgramDataTempFile("@" + packed[1]), relative);
+            Assert.True(File.Exists(Path.Combine(relative, Path.GetFileNameWithoutExtension(packed[1]))));
+            Directory.Delete(relative, true);
             Assert.EndsWith(".txt", Parameters.EncodeParameter(huge, true, true)[1]);
 
             string[] results = Parameters.EncodeResultsArray(new string[][] { Parameters.EncodeParameter(7, false, false), Parameters.EncodedNull }, false, false);

@@ -95,6 +95,7 @@ namespace Dorranor.Tests
             Assert.Equal(new byte[] { 0, 5, (byte)'a', (byte)'.', (byte)'t', (byte)'x', (byte)'t', 0 }, bin.Take(8));
             Assert.Equal("TEXTttxt", System.Text.Encoding.ASCII.GetString(bin, 65, 8));
             Assert.Equal(new byte[] { 0, 0, 0, 5, 0, 0, 0, 3 }, bin.Skip(83).Take(8));
+            Assert.Equal(new byte[] { 130, 129, 0x70, 0x14 }, bin.Skip(122).Take(4)); // versions, then the CRC of bytes 0-123
             Assert.Equal("hello", System.Text.Encoding.ASCII.GetString(bin, 128, 5));
             Assert.Equal("RES", System.Text.Encoding.ASCII.GetString(bin, 256, 3));
         }

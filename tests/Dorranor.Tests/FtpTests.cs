@@ -24,6 +24,7 @@ namespace Dorranor.Tests
             byKey.UploadText("key", dir + "/k.txt");
             Assert.Equal(new[] { dir.Substring(1) + "/k.txt" }, byKey.ListDirectory(dir));
             Assert.Throws<ApplicationException>(() => new Ftp("nokey"));
+            Assert.Throws<System.Security.Authentication.AuthenticationException>(() => new Ftp("localhost:2121", "dorranor", "dorranor-ftp", false, true).ListDirectory("/")); // 2121's certificate is not trusted
             System.Net.NetworkCredential empty = Credentials.GetCredential("empty");
             Assert.Equal(new[] { "u", "", "" }, new[] { empty.UserName, empty.Password, empty.Domain });
         }
@@ -78,8 +79,12 @@ namespace Dorranor.Tests
             string file = Path.Combine(local, "log.txt");
             ftp.MakeDirectory(dir);
             ftp.UploadText("hello", dir + "/log.txt");
-            File.WriteAllText(file, "hello world");
-            Assert.Equal(6, ftp.AppendFile(file, dir + "/log.txt"));
+            using (StreamWriter writer = new StreamWriter(new FileStream(file, FileMode.Create, FileAccess.Write, FileShare.Read)))
+            {
+                writer.Write("hello world");
+                writer.Flush();
+                Assert.Equal(6, ftp.AppendFile(file, dir + "/log.txt")); // while the file is still open for writing
+            }
             Assert.Equal(0, ftp.AppendFile(file, dir + "/log.txt"));
             ftp.DownloadFile(dir + "/log.txt", Path.Combine(local, "back.txt"));
             Assert.Equal("hello world", File.ReadAllText(Path.Combine(local, "back.txt")));
@@ -96,7 +101,10 @@ namespace Dorranor.Tests
             File.WriteAllText(Path.Combine(local, "l.txt"), "local");
             File.WriteAllText(Path.Combine(local, "both.txt"), "local both");
 
-            Assert.Equal(1, ftp.UploadDirectory(local, dir));
+            using (new FileStream(Path.Combine(local, "l.txt"), FileMode.Open, FileAccess.Write, FileShare.Read)) // still open for writing
+            {
+                Assert.Equal(1, ftp.UploadDirectory(local, dir));
+            }
             Assert.Equal(1, ftp.DownloadDirectory(dir, local));
             Assert.Equal("remote", File.ReadAllText(Path.Combine(local, "r.txt")));
             Assert.Equal("local both", File.ReadAllText(Path.Combine(local, "both.txt")));

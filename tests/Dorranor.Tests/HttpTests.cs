@@ -158,16 +158,16 @@ namespace Dorranor.Tests
         }
 
         [Fact]
-        public void StatusCodesDownloadsTheListOnceAndStatusCodeReadsIt()
+        public void StatusCodeDownloadsTheListOnceAndStatusCodesReadsIt()
         {
             string file = Path.Combine(Config.ProgramData, "Data", "HttpStatusCodes.txt");
             File.Delete(file);
+            Assert.Equal("Client Error:Not Found", Http.StatusCode(404));
+            Assert.Equal("", Http.StatusCode(500));
+
             Assert.Equal(new object[] { 101, "Informational:Switching Protocols", "[RFC9110, Section 15.2.2]" }, Http.StatusCodes().Rows[0].ItemArray);
             Assert.Equal(2, Http.StatusCodes().Rows.Count);
             Assert.Equal(1, server.Hits["/http-status-codes.txt"]);
-
-            Assert.Equal("Client Error:Not Found", Http.StatusCode(404));
-            Assert.Equal("", Http.StatusCode(500));
         }
 
         [Fact]

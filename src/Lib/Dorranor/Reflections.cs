@@ -606,6 +606,7 @@ namespace Dorranor
 
             StringBuilder fingerPrint = new StringBuilder();
             fingerPrint.AppendLine(type.AssemblyQualifiedName);
+            fingerPrint.AppendLine(member.Name);
             fingerPrint.AppendLine(paramsString);
 
             string checkSum = Hashing.MD5Hex(fingerPrint.ToString());
@@ -719,6 +720,9 @@ namespace Dorranor
                     continue;
 
                 FieldInfo fieldInfo = type.GetField(name);
+
+                if (fieldInfo == null)
+                    continue;
 
                 object value = SimpleEncoding.Decode(valueText, fieldInfo.FieldType.Name);
 
