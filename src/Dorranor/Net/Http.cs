@@ -38,11 +38,9 @@ namespace Dorranor.Net
         }
         public static WebResponseInfo PostText(string address, string text, Encoding encoding)
         {
-            string contentType = null;
-
             using (MemoryStream ms = new MemoryStream(encoding.GetBytes(text)))
             {
-                return PostStream(address, ms, contentType, null, null, null, null, encoding, false);
+                return PostStream(address, ms, null, null, null, null, null, encoding, false);
             }
         }
         public static WebResponseInfo PostText(string address, string text, string contentType, string[][] headers, NetworkCredential credential, string referer, string userAgent, Encoding encoding)
@@ -77,7 +75,7 @@ namespace Dorranor.Net
                 ContentType = contentType,
                 Headers = headers,
                 Credential = credential,
-                Timeout = 3600000,
+                Timeout = PostTimeout,
                 Referer = referer,
                 UserAgent = userAgent,
                 ResponseTextEncoding = responseTextEncoding,
