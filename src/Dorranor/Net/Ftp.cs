@@ -20,8 +20,8 @@ namespace Dorranor.Net
         public Ftp(string key)
         {
             Key = key;
-            NetworkCredential decrypt = Credentials.GetCredential(Key);
-            string host = decrypt.Domain;
+            NetworkCredential credential = Credentials.GetCredential(Key);
+            string host = credential.Domain;
 
             UsePassive = true;
             EnableSsl = false;
@@ -42,7 +42,7 @@ namespace Dorranor.Net
 
             host = host.Substring(0, host.Length - modify);
 
-            NetworkCredential = new NetworkCredential(decrypt.UserName, decrypt.Password);
+            NetworkCredential = new NetworkCredential(credential.UserName, credential.Password);
             Address = "ftp://" + host;
 
 
