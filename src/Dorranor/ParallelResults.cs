@@ -42,10 +42,10 @@ namespace Dorranor
 		{
 			string url = Config.RemotingAddress("ParallelResults");
 
-			NetTcpBinding bin = new NetTcpBinding(SecurityMode.Transport);
-			EndpointAddress add = new EndpointAddress(url);
-			ChannelFactory<IParallelResults> chanFac = new ChannelFactory<IParallelResults>(bin, add);
-			return chanFac.CreateChannel();
+			NetTcpBinding binding = new NetTcpBinding(SecurityMode.Transport);
+			EndpointAddress address = new EndpointAddress(url);
+			ChannelFactory<IParallelResults> factory = new ChannelFactory<IParallelResults>(binding, address);
+			return factory.CreateChannel();
 		}
 
 		public static string New(string description, CallSet[] calls, CallSet resultCall)
@@ -64,27 +64,27 @@ namespace Dorranor
 
 		public static string NewWork(string description, CallSet[] calls, CallSet resultCall)
 		{
-			IParallelResults mr = MakeClient();
+			IParallelResults client = MakeClient();
 			try
 			{
-				return mr.NewBatch(description, calls, resultCall);
+				return client.NewBatch(description, calls, resultCall);
 			}
 			finally
 			{
-				ServiceModels.Close(mr);
+				ServiceModels.Close(client);
 			}
 		}
 
 		public static void Result(string[] result, string mrKey, int mrIndex)
 		{
-			IParallelResults mr = MakeClient();
+			IParallelResults client = MakeClient();
 			try
 			{
-				mr.SubmitResult(result, mrKey, mrIndex);
+				client.SubmitResult(result, mrKey, mrIndex);
 			}
 			finally
 			{
-				ServiceModels.Close(mr);
+				ServiceModels.Close(client);
 			}
 		}
 
