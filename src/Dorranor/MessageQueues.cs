@@ -48,11 +48,9 @@ namespace Dorranor
 				}
 			}
 
-			BinaryMessageFormatter fmt = new BinaryMessageFormatter();
-
 			using (MessageQueue q = new MessageQueue(path))
 			{
-				using (Message msg = new Message(info, fmt))
+				using (Message msg = new Message(info, new BinaryMessageFormatter()))
 				{
 					msg.Label = label;
 
@@ -74,8 +72,7 @@ namespace Dorranor
 
 			using (MessageQueue q = new MessageQueue(path))
 			{
-				BinaryMessageFormatter fmt = new BinaryMessageFormatter();
-				q.Formatter = fmt;
+				q.Formatter = new BinaryMessageFormatter();
 
 				using (Message msg = q.PeekById(messageId))
 				{
@@ -93,8 +90,7 @@ namespace Dorranor
 		{
 			using (MessageQueue q = new MessageQueue(path))
 			{
-				BinaryMessageFormatter fmt = new BinaryMessageFormatter();
-				q.Formatter = fmt;
+				q.Formatter = new BinaryMessageFormatter();
 
 				using (Message msg = q.Peek())
 				{
@@ -112,8 +108,7 @@ namespace Dorranor
 		{
 			using (MessageQueue q = new MessageQueue(path))
 			{
-				BinaryMessageFormatter fmt = new BinaryMessageFormatter();
-				q.Formatter = fmt;
+				q.Formatter = new BinaryMessageFormatter();
 
 				using (Message msg = q.Receive())
 				{
@@ -272,38 +267,37 @@ namespace Dorranor
 			using (MessageQueue q = new MessageQueue(Path(".", queueName)))
 			{
 				q.MessageReadPropertyFilter.ArrivedTime = true;
-				BinaryMessageFormatter fmt = new BinaryMessageFormatter();
-				q.Formatter = fmt;
+				q.Formatter = new BinaryMessageFormatter();
 
 				Message[] messages = q.GetAllMessages();
 
 				foreach (Message message in messages)
 				{
-					CallSet o;
+					CallSet callSet;
 
 					try
 					{
-						o = (CallSet)message.Body;
+						callSet = (CallSet)message.Body;
 					}
 					catch (Exception ex)
 					{
 						throw new ApplicationException("Casting Body, " + ex.Message, ex);
 					}
 
-					CallMethod cm = o.CurrentMethod;
+					CallMethod callMethod = callSet.CurrentMethod;
 
 					results.Rows.Add(
 						message.Id,
 						message.ArrivedTime,
 						Environment.MachineName,
 						queueName,
-						o.Calls.Length,
-						o.CallIndex,
-						cm.Assembly,
-						cm.Type,
-						cm.Method,
-						Parameters.ShortText(cm.Parameters),
-						Parameters.ShortText(cm.ConstructorArguments)
+						callSet.Calls.Length,
+						callSet.CallIndex,
+						callMethod.Assembly,
+						callMethod.Type,
+						callMethod.Method,
+						Parameters.ShortText(callMethod.Parameters),
+						Parameters.ShortText(callMethod.ConstructorArguments)
 							);
 
 					message.Dispose();
@@ -333,8 +327,7 @@ namespace Dorranor
 			using (MessageQueue q = new MessageQueue(path))
 			{
 				q.MessageReadPropertyFilter.ArrivedTime = true;
-				BinaryMessageFormatter fmt = new BinaryMessageFormatter();
-				q.Formatter = fmt;
+				q.Formatter = new BinaryMessageFormatter();
 
 				Message[] messages = q.GetAllMessages();
 
@@ -343,31 +336,31 @@ namespace Dorranor
 				{
 					if (i >= start && i <= end)
 					{
-						CallSet o;
+						CallSet callSet;
 
 						try
 						{
-							o = (CallSet)message.Body;
+							callSet = (CallSet)message.Body;
 						}
 						catch (Exception ex)
 						{
 							throw new ApplicationException("Casting Body, " + ex.Message, ex);
 						}
 
-						CallMethod cm = o.CurrentMethod;
+						CallMethod callMethod = callSet.CurrentMethod;
 
 						results.Rows.Add(
 							message.Id,
 							message.ArrivedTime,
 							Environment.MachineName,
 							queueName,
-							o.Calls.Length,
-							o.CallIndex,
-							cm.Assembly,
-							cm.Type,
-							cm.Method,
-							Parameters.ShortText(cm.Parameters),
-							Parameters.ShortText(cm.ConstructorArguments)
+							callSet.Calls.Length,
+							callSet.CallIndex,
+							callMethod.Assembly,
+							callMethod.Type,
+							callMethod.Method,
+							Parameters.ShortText(callMethod.Parameters),
+							Parameters.ShortText(callMethod.ConstructorArguments)
 							);
 					}
 
