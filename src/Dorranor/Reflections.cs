@@ -586,7 +586,7 @@ namespace Dorranor
             else
                 throw new ApplicationException("MemberInfo was not MethodInfo or ConstructorInfo:\t" + member.MemberType.ToString());
 
-            int Id = table.Rows.Count + 1;
+            int id = table.Rows.Count + 1;
 
             StringBuilder parameterText = new StringBuilder();
             List<string[]> parametersList = new List<string[]>();
@@ -612,7 +612,7 @@ namespace Dorranor
             string checkSum = Hashing.MD5Hex(fingerPrint.ToString());
 
             table.Rows.Add(new object[] {
-                    Id,
+                    id,
                     assemblyName,
                     type.FullName,
                     member.Name,
@@ -625,7 +625,7 @@ namespace Dorranor
                     checkSum
                 });
 
-            return Id;
+            return id;
         }
 
         public static Assembly[] InterestedAssemblies()
